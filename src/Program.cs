@@ -18,8 +18,8 @@ namespace MHP3rd_Patch_Builder
                 File.Delete("data");
 
             var lines = File.ReadAllLines("MHP3ConfBin.txt");
-            FileStream stream = new FileStream("data", FileMode.CreateNew);
-            FileStream iso = new FileStream("clean.iso", FileMode.Open);
+            using FileStream stream = new FileStream("data", FileMode.CreateNew);
+            using FileStream iso = new FileStream("clean.iso", FileMode.Open, FileAccess.Read);
             byte[] POSX = Encoding.UTF8.GetBytes("#POSX");
             byte[] POSY = Encoding.UTF8.GetBytes("#POSY");
             foreach (var line in lines)
@@ -51,9 +51,8 @@ namespace MHP3rd_Patch_Builder
                     stream.Write(POSY, 0, POSY.Length); stream.Flush();
                     var data = new byte[int.Parse(size)];
                     iso.Seek(offset, SeekOrigin.Begin);
-                    // A single Read may return fewer bytes than asked; the remainder of the buffer
-                    // then stays zero.
-                    iso.Read(data, 0, int.Parse(size));
+                    // Reads all of size; an image that ends before that throws EndOfStreamException.
+                    iso.ReadExactly(data, 0, int.Parse(size));
                     stream.Write(data, 0, data.Length);
                     stream.Flush();
                 }

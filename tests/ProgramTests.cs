@@ -10,8 +10,8 @@ namespace MHP3rd_Patch_Builder.Tests
     {
         const long Shift = 114622464L;
 
-        // Makes a fresh folder with the list, clean.iso holding "ISO!" at the shifted offset 10,
-        // and the given files, runs the program's entry point there and returns the bytes of "data".
+        // Makes a fresh folder with the list, a read-only clean.iso holding "ISO!" at the shifted
+        // offset 10, and the given files, runs the program's entry point there and returns the bytes of "data".
         static byte[] Run(string list, params (string name, string text)[] files)
         {
             var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -25,6 +25,7 @@ namespace MHP3rd_Patch_Builder.Tests
                 iso.Seek(Shift + 10, SeekOrigin.Begin);
                 iso.Write(Encoding.UTF8.GetBytes("ISO!"), 0, 4);
             }
+            File.SetAttributes(Path.Combine(dir, "clean.iso"), FileAttributes.ReadOnly);
             var cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = dir;
             try
